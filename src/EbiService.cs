@@ -29,7 +29,6 @@ namespace GalviNor
 
         protected override void OnStart(string[] args)
         {
-            Debugger.Launch();
             try
             {
                 EbiConf.LoadFromFile();
