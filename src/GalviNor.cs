@@ -97,8 +97,15 @@ namespace GalviNor
     {
       while (this.canContinue)
       {
-        this._connector.ImportOrders();
-        this._connector.ImportASKs();
+        try
+        {
+          this._connector.ImportOrders();
+          this._connector.ImportASKs();
+        }
+        catch (Exception ex)
+        {
+          EbiLogger.Error("Error automatic import", ex);
+        }
         // The first import runs at once; the interval is in minutes, so 15 waits 15 minutes
         // between runs.
         Thread.Sleep(TimeSpan.FromMinutes(Convert.ToDouble(EbiConf.Configuration.AutomatImportInterval)));
