@@ -60,15 +60,17 @@ namespace GalviNor
 
     public void DoExport()
     {
+      DateTime fired = DateTime.MinValue;
       while (this.canContinue)
       {
         if (EbiConf.Configuration.IsAutomatReportsExport)
         {
           DateTime now = DateTime.Now;
-          // Fires only when a one-second poll lands on second zero of the configured minute, on
-          // one of the configured weekdays.
-          if (EbiConf.Configuration.ExportDays.Contains(now.DayOfWeek) && now.Hour == EbiConf.Configuration.ReportExportHour && now.Minute == EbiConf.Configuration.ReportExportMinute && now.Second == 0)
+          // Fires at the first one-second poll in the configured minute, on one of the configured
+          // weekdays; the more-than-one-minute gap since fired keeps the later polls from firing.
+          if (EbiConf.Configuration.ExportDays.Contains(now.DayOfWeek) && now.Hour == EbiConf.Configuration.ReportExportHour && now.Minute == EbiConf.Configuration.ReportExportMinute && (now - fired).TotalMinutes > 1)
           {
+            fired = now;
             DateTime begin = ExportRangeHelper.GetExportDateRange().Begin;
             DateTime end = ExportRangeHelper.GetExportDateRange().End;
             try
