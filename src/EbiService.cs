@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.ServiceProcess;
 using System.Threading;
 using System.Threading.Tasks;

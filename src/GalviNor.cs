@@ -3,7 +3,6 @@ using EBI.Common.Helpers;
 using EBI.Connector;
 using System;
 using System.ComponentModel;
-using System.Runtime.CompilerServices;
 using System.ServiceProcess;
 using System.Threading;
 
@@ -75,7 +74,7 @@ namespace GalviNor
             DateTime end = ExportRangeHelper.GetExportDateRange().End;
             try
             {
-              EbiLogger.Info(string.Format("Start automatic export (from {0} to {1})...", (object) begin, (object) end));
+              EbiLogger.Info(string.Format("Start automatic export (from {0} to {1})...", begin, end));
               this._connector.ExportSettings.DateFrom = begin;
               this._connector.ExportSettings.DateTo = end;
               this._connector.Export();
