@@ -99,33 +99,26 @@ namespace GalviNor
 
         private async Task RunExportLoopAsync(CancellationToken token)
         {
-            DateTime now = default(DateTime);
             // MinValue makes the first matching minute count as more than one minute since the
             // last run.
             DateTime fired = DateTime.MinValue;
-            Boolean todayPeriod = default(Boolean);
-
-            string error = null;
-
-            ExportRange period = null;
-
-            Exception ex = default(Exception);
+            string error;
 
             while (!token.IsCancellationRequested)
             {
                 if (EbiConf.Configuration.IsAutomatReportsExport)
                 {
-                    now = DateTime.Now;
+                    DateTime now = DateTime.Now;
                     // The loop polls every second, so the configured minute matches about sixty
                     // times; the more-than-one-minute gap since fired lets only the first match
                     // run. For example, firing at 08:30:00 blocks 08:30:01 through 08:30:59.
-                    todayPeriod =
+                    bool isExportTime =
                         EbiConf.Configuration.ExportDays.Contains(now.DayOfWeek)
                         && now.Hour == EbiConf.Configuration.ReportExportHour
                         && now.Minute == EbiConf.Configuration.ReportExportMinute
                         && (now - fired).TotalMinutes > 1;
 
-                    if (todayPeriod)
+                    if (isExportTime)
                     {
                         // The licence is checked only inside the matching minute. When it is
                         // invalid, fired is not updated, so the check and the log entry repeat
@@ -136,7 +129,7 @@ namespace GalviNor
                         }
                         else
                         {
-                            period = ExportRangeHelper.GetExportDateRange();
+                            ExportRange period = ExportRangeHelper.GetExportDateRange();
                             try
                             {
                                 EbiLogger.Info(String.Format("Start automatic export (from {0} to {1})...", period.Begin, period.End));
@@ -151,19 +144,15 @@ namespace GalviNor
                                 EbiConf.Configuration.SaveToFile();
                                 EbiLogger.Trace("End automatic export");
                             }
-                            catch (Exception x)
+                            catch (Exception ex)
                             {
-                                ex = x;
                                 EbiLogger.Error("Błąd podczas automatycznego eksportu", ex);
                             }
 
                             // fired is set even when the export threw, so a failed export is not
                             // retried within the same minute.
                             fired = now;
-                            period = null;
                         }
-
-                        error = null;
                     }
                 }
 
@@ -185,9 +174,7 @@ namespace GalviNor
             // takes effect only after a restart.
             TimeSpan interval = TimeSpan.FromMinutes(Convert.ToDouble(EbiConf.Configuration.AutomatImportInterval));
 
-            string error = null;
-
-            Exception ex = default(Exception);
+            string error;
 
             while (!token.IsCancellationRequested)
             {
@@ -204,9 +191,8 @@ namespace GalviNor
                         _connector.ImportOrders();
                         _connector.ImportASKs();
                     }
-                    catch (Exception x)
+                    catch (Exception ex)
                     {
-                        ex = x;
                         EbiLogger.Error("Błąd podczas automatycznego importu", ex);
                     }
                 }
@@ -221,8 +207,6 @@ namespace GalviNor
                 {
                     break;
                 }
-
-                error = null;
             }
         }
 
